@@ -18,7 +18,7 @@ public class PluginTests
         Assert.Contains("采矿 1000x，耗电 256.00x。按 RightControl+F5 打开倍率面板。Nebula 联机同步已启用。", _game.LoadOutput);
         string file = File.ReadAllText(_game.ConfigPath);
         Assert.Contains("修饰键 ModifierKey = RightControl", file);
-        Assert.Contains("切换键 ToggleKey = F5", file);
+        Assert.Contains("## 与修饰键组合打开/关闭倍率面板\n切换键 ToggleKey = F5", file);
         Assert.Contains("采矿倍率 MiningMultiplier = ", file);
     }
 
