@@ -8,7 +8,6 @@ using UnityEngine;
 
 public class Host
 {
-    public const string NebulaGuid = "dsp.nebula-multiplayer-api";
     public const string Usage =
         "commands: keys K... | drag V | click LABEL | type TEXT | config V | mine SPEED | show V | host | join | client | receive V | leave";
 
@@ -19,9 +18,9 @@ public class Host
 
     public Host(bool nebulaInstalled)
     {
-        if (nebulaInstalled)
-            Chainloader.PluginInfos[NebulaGuid] = new BepInEx.PluginInfo();
-        _pluginObject.AddComponent<MinerMultiplierPlugin>();
+        Chainloader.Start(_pluginObject, nebulaInstalled
+            ? new[] { typeof(MinerMultiplierPlugin), typeof(NebulaPlugin) }
+            : new[] { typeof(MinerMultiplierPlugin) });
     }
 
     public void Run(string line)

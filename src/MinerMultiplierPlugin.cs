@@ -10,6 +10,7 @@ namespace DSPMinerMultiplier
     /// Only affects miners (矿机). The multiplier panel opens with a configurable hotkey.
     /// </summary>
     [BepInPlugin(PluginGuid, PluginName, PluginVersion)]
+    [BepInDependency("dsp.nebula-multiplayer-api", BepInDependency.DependencyFlags.SoftDependency)]
     public class MinerMultiplierPlugin : BaseUnityPlugin
     {
         public const string PluginGuid = "com.velmerix.dsp.minermultiplier";
@@ -51,9 +52,12 @@ namespace DSPMinerMultiplier
             {
                 // SetMultiplier writes the entry after applying, which raises this event again;
                 // the tolerance check makes that echo a no-op. Edits made elsewhere, such as in a
-                // config manager, still get applied.
+                // config manager, still get applied and sent to clients.
                 if (System.Math.Abs(_miningMultiplier.Value - MiningMultiplier) > 0.001f)
+                {
                     ApplyMiningMultiplier(_miningMultiplier.Value);
+                    NebulaSync.Broadcast();
+                }
             };
 
             var harmony = new Harmony(PluginGuid);

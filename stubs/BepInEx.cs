@@ -1,9 +1,10 @@
 // Stand-in for the mod loader (BepInEx 5): the plug-in base class, its logger, its config file and
-// the list of loaded plug-ins, written from what src/ calls. Not the mod loader itself.
+// the plug-ins loaded in order, written from what src/ calls. Not the mod loader itself.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text;
 using UnityEngine;
@@ -20,6 +21,19 @@ namespace BepInEx
         {
             GUID = guid;
             Name = name;
+        }
+    }
+
+    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
+    public class BepInDependency : Attribute
+    {
+        public enum DependencyFlags { HardDependency = 1, SoftDependency = 2 }
+
+        public string DependencyGUID { get; }
+
+        public BepInDependency(string dependencyGUID, DependencyFlags flags = DependencyFlags.HardDependency)
+        {
+            DependencyGUID = dependencyGUID;
         }
     }
 
@@ -49,6 +63,24 @@ namespace BepInEx.Bootstrap
     public static class Chainloader
     {
         public static Dictionary<string, PluginInfo> PluginInfos { get; } = new Dictionary<string, PluginInfo>();
+
+        /// <summary>Loads the plug-ins in order of GUID, each after the installed ones it depends on.</summary>
+        public static void Start(GameObject manager, params Type[] pluginTypes)
+        {
+            var byGuid = pluginTypes.ToDictionary(t => t.GetCustomAttribute<BepInPlugin>().GUID);
+            foreach (string guid in byGuid.Keys.OrderBy(g => g, StringComparer.Ordinal))
+                Load(guid);
+
+            void Load(string guid)
+            {
+                if (PluginInfos.ContainsKey(guid))
+                    return;
+                foreach (var dependency in byGuid[guid].GetCustomAttributes<BepInDependency>())
+                    if (byGuid.ContainsKey(dependency.DependencyGUID))
+                        Load(dependency.DependencyGUID);
+                manager.AddComponent(byGuid[guid]);
+            }
+        }
     }
 }
 

@@ -12,6 +12,12 @@ using NebulaAPI.Packets;
 
 namespace NebulaAPI
 {
+    /// <summary>The multiplayer mod as the mod loader sees it: a plug-in with its GUID.</summary>
+    [BepInEx.BepInPlugin("dsp.nebula-multiplayer-api", "NebulaMultiplayerModApi", "2.0.0")]
+    public class NebulaPlugin : BepInEx.BaseUnityPlugin
+    {
+    }
+
     public static class NebulaModAPI
     {
         // Processors by the full name of the packet type they take.

@@ -16,9 +16,12 @@ namespace UnityEngine
     {
         private readonly List<MonoBehaviour> _components = new List<MonoBehaviour>();
 
-        public T AddComponent<T>() where T : MonoBehaviour, new()
+        public T AddComponent<T>() where T : MonoBehaviour, new() => (T)AddComponent(typeof(T));
+
+        public MonoBehaviour AddComponent(Type type)
         {
-            var component = new T { gameObject = this };
+            var component = (MonoBehaviour)Activator.CreateInstance(type);
+            component.gameObject = this;
             _components.Add(component);
             // The engine calls Awake as soon as the component is added.
             Call(component, "Awake");
