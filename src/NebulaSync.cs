@@ -1,6 +1,4 @@
-using BepInEx.Bootstrap;
 using NebulaAPI;
-using NebulaAPI.GameState;
 using NebulaAPI.Interfaces;
 using NebulaAPI.Packets;
 using NebulaAPI.Networking;
