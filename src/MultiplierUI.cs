@@ -12,7 +12,6 @@ namespace DSPMinerMultiplier
         private bool _open;
         private Rect _windowRect = new Rect(80f, 80f, 340f, 200f);
         private string _input = "10";
-        private bool _inputDirty = true;
 
         public void Init(ConfigEntry<float> miningMultiplier, ConfigEntry<KeyCode> modifierKey,
                          ConfigEntry<KeyCode> toggleKey)
@@ -38,7 +37,6 @@ namespace DSPMinerMultiplier
                     // The value may have changed while the panel was closed, through host sync or
                     // a config edit, so the field is refreshed on open.
                     _input = MinerMultiplierPlugin.MiningMultiplier.ToString("0.#");
-                    _inputDirty = true;
                 }
             }
         }
@@ -65,7 +63,6 @@ namespace DSPMinerMultiplier
             {
                 MinerMultiplierPlugin.SetMultiplier(_miningMultiplier, value);
                 _input = MinerMultiplierPlugin.MiningMultiplier.ToString("0.#");
-                _inputDirty = true;
             }
 
             GUILayout.Space(4f);
@@ -80,13 +77,12 @@ namespace DSPMinerMultiplier
             GUILayout.Space(4f);
             GUILayout.BeginHorizontal();
             GUILayout.Label("手动输入：", GUILayout.Width(70f));
-            string typed = GUILayout.TextField(_inputDirty ? _input : _input, GUILayout.Width(90f));
+            string typed = GUILayout.TextField(_input, GUILayout.Width(90f));
             // IMGUI returns the edited string each frame; storing it keeps the typed text from
             // being reset on redraw.
             if (!string.Equals(typed, _input))
             {
                 _input = typed;
-                _inputDirty = false;
             }
             // The button is checked first, so parsing happens only on click. Unparsable text is
             // ignored.
@@ -107,7 +103,6 @@ namespace DSPMinerMultiplier
             MinerMultiplierPlugin.SetMultiplier(_miningMultiplier, v);
             // Shows the clamped value, so typing 5000 leaves "1000" in the field.
             _input = MinerMultiplierPlugin.MiningMultiplier.ToString("0.#");
-            _inputDirty = true;
         }
     }
 }
