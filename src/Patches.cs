@@ -11,7 +11,7 @@ namespace DSPMinerMultiplier
     [HarmonyPatch]
     public static class MinerPatches
     {
-        // ---- 1. Mining rate: scale the speed passed into the miner update.
+        // ---- Mining rate: scale the speed passed into the miner update.
         [HarmonyPatch(typeof(MinerComponent), "InternalUpdate")]
         [HarmonyPrefix]
         public static void InternalUpdate_Prefix(ref float miningSpeed)
@@ -21,7 +21,7 @@ namespace DSPMinerMultiplier
             miningSpeed = miningSpeed * MinerMultiplierPlugin.MiningMultiplier;
         }
 
-        // ---- 2. Energy: scale the required energy by the power multiplier.
+        // ---- Energy: scale the required energy by the power multiplier.
         [HarmonyPatch(typeof(MinerComponent), "SetPCState")]
         [HarmonyPostfix]
         public static void SetPCState_Postfix(MinerComponent __instance, PowerConsumerComponent[] pcPool)
